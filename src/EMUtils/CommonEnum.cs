@@ -1,0 +1,9 @@
+namespace EMUtils
+{
+    /// <summary>
+    /// Empty class with no members.
+    /// </summary>
+    class CommonEnum
+    {
+    }
+}
