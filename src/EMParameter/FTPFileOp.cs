@@ -345,7 +345,7 @@ namespace EMParameter
 
                     // Overwrites existing remote files, creates the folder if needed and retries
                     // on verify failure. The return value is the count of files uploaded.
-                    int ret = _client.UploadFiles(ncFiles.ToArray(), "/home/galtero/LaserAhead/nc_files", FtpRemoteExists.Overwrite, true, FtpVerify.Retry);
+                    int ret = _client.UploadFiles(ncFiles.ToArray(), "/home/galtero/LaserAhead/nc_files", FtpRemoteExists.Overwrite, true, FtpVerify.Retry).Count(r => r.IsSuccess);
                     // Any shortfall counts as failure, even when some files were sent.
                     if (ret != ncFiles.Count)
                     {
