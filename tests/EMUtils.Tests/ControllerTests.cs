@@ -18,7 +18,7 @@ namespace EMUtils.Tests
 
         static string MakeNcFolder()
         {
-            string strDir = Path.Combine(Path.GetTempPath(), "EMUtilsTests", Guid.NewGuid().ToString("N"));
+            string strDir = UtilsTests.NewTempDir();
             Directory.CreateDirectory(Path.Combine(strDir, "nc"));
             foreach (string name in new[] { "a.nc", "b.ngc", "c_templet.nc", "notes.txt" })
                 File.WriteAllText(Path.Combine(strDir, "nc", name), "G0 X1\r\nG1 Y2\r\n");
@@ -33,11 +33,6 @@ namespace EMUtils.Tests
                 File.Delete(strFile);
         }
 
-        static string[] Names(string strDir)
-        {
-            return Directory.GetFiles(strDir).Select(Path.GetFileName).OrderBy(s => s, StringComparer.Ordinal).ToArray();
-        }
-
         [Fact]
         public void SftpSendsAndFetchesNcFiles()
         {
@@ -47,14 +42,14 @@ namespace EMUtils.Tests
             string strDir = MakeNcFolder();
 
             Assert.True(FileUpDownLoadOp.Instance.PutSendNcDirectoryFilesToLinux(Path.Combine(strDir, "nc"), Path.Combine(strDir, "send")));
-            Assert.Equal(new[] { "a.nc", "b.ngc" }, Names(strRemote));
+            Assert.Equal(new[] { "a.nc", "b.ngc" }, UtilsTests.Names(strRemote));
             Assert.Equal("G0 X1\nG1 Y2\n", File.ReadAllText(Path.Combine(strRemote, "a.nc")));
 
             Directory.CreateDirectory(Path.Combine(strRemote, "sub"));
             File.WriteAllText(Path.Combine(strRemote, "sub", "d.nc"), "G2");
             Directory.CreateDirectory(Path.Combine(strDir, "back"));
             Assert.True(FileUpDownLoadOp.Instance.GetLinuxDirectorFiles(Path.Combine(strDir, "back") + "/", strRemote));
-            Assert.Equal(new[] { "a.nc", "b.ngc", "d.nc" }, Names(Path.Combine(strDir, "back")));
+            Assert.Equal(new[] { "a.nc", "b.ngc", "d.nc" }, UtilsTests.Names(Path.Combine(strDir, "back")));
 
             string strSrc = Path.Combine(strDir, "nc", "a.nc");
             Assert.True(FileUpDownLoadOp.Instance.PutFileToLinuxAndLocalBK(strSrc, "bk.nc", strRemote + "/bk.nc"));
@@ -75,7 +70,7 @@ namespace EMUtils.Tests
             string strDir = MakeNcFolder();
 
             Assert.True(ftp.PutSendNcDirectoryFilesToLinux(Path.Combine(strDir, "nc"), Path.Combine(strDir, "send")));
-            Assert.Equal(new[] { "a.nc", "b.ngc" }, Names(strRemote));
+            Assert.Equal(new[] { "a.nc", "b.ngc" }, UtilsTests.Names(strRemote));
             Assert.Equal("G0 X1\nG1 Y2\n", File.ReadAllText(Path.Combine(strRemote, "a.nc")));
 
             Assert.True(ftp.GetFileFromLinux(Path.Combine(strDir, "back.nc"), strRemote + "/b.ngc"));

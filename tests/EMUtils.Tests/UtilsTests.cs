@@ -18,11 +18,16 @@ namespace EMUtils.Tests
 {
     public class UtilsTests
     {
-        static string NewTempDir()
+        internal static string NewTempDir()
         {
             string strDir = Path.Combine(Path.GetTempPath(), "EMUtilsTests", Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(strDir);
             return strDir;
+        }
+
+        internal static string[] Names(string strDir)
+        {
+            return Directory.GetFiles(strDir).Select(Path.GetFileName).OrderBy(s => s, StringComparer.Ordinal).ToArray();
         }
 
         [Fact]
@@ -133,12 +138,12 @@ namespace EMUtils.Tests
                 }
             }
             EMSaveCuttingFile.Delete7Daysfiles(strDir);
-            Assert.Equal(new[] { "TempError2_new.nc", "new.nc", "old.nsp" }, Directory.GetFiles(strDir).Select(Path.GetFileName).OrderBy(s => s, StringComparer.Ordinal));
+            Assert.Equal(new[] { "TempError2_new.nc", "new.nc", "old.nsp" }, Names(strDir));
 
             File.WriteAllText(Path.Combine(strDir, "TempError3_old.nsp"), "nsp");
             File.SetLastWriteTime(Path.Combine(strDir, "TempError3_old.nsp"), dtOld);
             EMSaveCuttingFile.Delete7DaysTempErrorfiles(strDir);
-            Assert.Equal(new[] { "TempError2_new.nc", "new.nc", "old.nsp" }, Directory.GetFiles(strDir).Select(Path.GetFileName).OrderBy(s => s, StringComparer.Ordinal));
+            Assert.Equal(new[] { "TempError2_new.nc", "new.nc", "old.nsp" }, Names(strDir));
         }
 
         [Fact]
