@@ -60,15 +60,13 @@ namespace EMUtils
         {
             if (!Directory.Exists(strDir))
                 return;
-            // Local time minus 7 days is compared with a UTC access time, so the cutoff is off by
-            // the local UTC offset.
             DateTime dtNow = DateTime.Now.AddDays(-7);
             foreach (string strFile in Directory.GetFiles(strDir, "*.nc"))
             {
                 FileInfo fileInformation = new FileInfo(strFile);
 
                 // Judged by last access time, so a file that is read again stays longer.
-                if (fileInformation.LastAccessTimeUtc < dtNow)
+                if (fileInformation.LastAccessTime < dtNow)
                 {
                     try
                     {

@@ -54,6 +54,7 @@ namespace EMUtils
                 // A missing value is read as 0. Any type other than 1 or 2, or a missing key,
                 // falls through to VirtualCard.
                 int MediaSubType = Convert.ToInt32(rkn.GetValue("MediaSubType", 0));
+                rkn.Close();
                 if (PnpInstanceID.Length > 3 && PnpInstanceID.Substring(0, 3) == "PCI")
                 {
                     if (NetworkIntf.Description.Contains("Wireless"))

@@ -66,6 +66,7 @@ namespace EMUtils
             }
             catch (Exception e)
             {
+                EMLogger.LogException("ComPareVersionSame()==>" + e.Message.ToString(), true);
                 return false;
             }
         }

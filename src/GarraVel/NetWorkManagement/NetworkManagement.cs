@@ -144,6 +144,7 @@ namespace GarraVel.NetWorkManagement
             if (rkn != null)
             {
                 string PnpInstanceID = rkn.GetValue("PnpInstanceID", "").ToString();
+                rkn.Close();
                 // The Length > 3 guard keeps Substring from throwing on short or empty IDs.
                 if (PnpInstanceID.Length > 3 && PnpInstanceID.Substring(0, 3) == "PCI") return true;
             }
