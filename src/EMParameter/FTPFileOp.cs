@@ -157,8 +157,8 @@ namespace EMParameter
         }
 
         /// <summary>
-        /// Returns true once the listing is non-empty, even when some of the single downloads fail,
-        /// because their results are ignored.
+        /// Returns true only when the listing is non-empty and every item in it downloads; a
+        /// subfolder is not fetched and so counts as a failure.
         /// </summary>
         public override bool GetLinuxDirectorFiles(string LocalFolder, string RemoteFolder)
         {
@@ -172,14 +172,15 @@ namespace EMParameter
                         FtpListItem[] myList = _client.GetListing(RemoteFolder);
                         if (myList != null && myList.Length > 0)
                         {
+                            bool bAllFilesGot = true;
                             foreach (FtpListItem item in myList)
                             {
                                 // The call nests the same lock, which is fine because Monitor
                                 // locks are reentrant on the same thread. LocalFolder needs a
                                 // trailing separator, as the name is appended directly.
-                                GetFileFromLinux(LocalFolder + item.Name, item.FullName);
+                                bAllFilesGot &= GetFileFromLinux(LocalFolder + item.Name, item.FullName);
                             }
-                            return true;
+                            return bAllFilesGot;
                         }
                         else
                         {
@@ -219,9 +220,11 @@ namespace EMParameter
                         EMLogger.LogDebugInfo("1==>FTP==>PutFileToLinuxAndLocalBK()==>拷贝文件:" + strBKSendFilePath);
                         Dos2Unix(strBKSendFilePath);
                         EMLogger.LogDebugInfo("2==>FTP==>PutFileToLinuxAndLocalBK()==>格式转换:" + strBKSendFilePath);
-                        // The FtpStatus result is not checked, so only an exception turns into
-                        // false.
-                        _client.UploadFile(strBKSendFilePath, strDscFile);
+                        if (_client.UploadFile(strBKSendFilePath, strDscFile) != FtpStatus.Success)
+                        {
+                            EMLogger.LogException("3==>FTP==>PutFileToLinuxAndLocalBK()函数下发文件失败==>" + strSrcFile);
+                            return false;
+                        }
 
                         EMLogger.LogDebugInfo("3==>FTP==>PutFileToLinuxAndLocalBK()==>下发文件:" + strBKSendFilePath);
                     }
@@ -248,7 +251,11 @@ namespace EMParameter
                 {
                     if (ConnectToServer())
                     {
-                        _client.UploadFile(strSrcFile, strDscFile);
+                        if (_client.UploadFile(strSrcFile, strDscFile) != FtpStatus.Success)
+                        {
+                            EMLogger.LogException("3==>FTP==>PutFileToLinux()函数调用失败,下发文件失败==>" + strSrcFile);
+                            return false;
+                        }
                     }
                     else
                     {
@@ -277,7 +284,11 @@ namespace EMParameter
                 {
                     if (ConnectToServer())
                     {
-                        _client.UploadFile(strSrcFile, strDscFile);
+                        if (_client.UploadFile(strSrcFile, strDscFile) != FtpStatus.Success)
+                        {
+                            EMLogger.LogException("3==>FTP==>PutFileToLinux()函数调用失败,下发文件失败==>" + strSrcFile);
+                            return false;
+                        }
                     }
                     else
                     {
@@ -323,7 +334,7 @@ namespace EMParameter
                     {
                         string strName = file.Name;
                         string strExtension = file.Extension;
-                        if ((!(strName.Contains("_templet"))) && (strExtension != ".txt"))
+                        if ((!(strName.Contains("_templet"))) && (strExtension.ToLower() != ".txt"))
                         {
                             System.IO.File.Copy(file.FullName, strSendTempPath + "\\" + file.Name, true);
                         }
@@ -341,7 +352,7 @@ namespace EMParameter
 
                     // Repeats the filter from the copy step. The folder was just rebuilt, so this
                     // normally keeps every file.
-                    ncFiles = tempFile.ToList<FileInfo>().FindAll(v => (!(v.ToString().Contains("_templet"))) && (v.Extension != ".txt"));
+                    ncFiles = tempFile.ToList<FileInfo>().FindAll(v => (!(v.ToString().Contains("_templet"))) && (v.Extension.ToLower() != ".txt"));
 
                     // Overwrites existing remote files, creates the folder if needed and retries
                     // on verify failure. The return value is the count of files uploaded.

@@ -1,4 +1,5 @@
 using EMParameter;
+using EMUtils._02_FileOp;
 using EMUtils._02_FileOp.Ext;
 using System;
 using System.IO;
@@ -50,6 +51,8 @@ namespace EMUtils.Tests
             Directory.CreateDirectory(Path.Combine(strDir, "back"));
             Assert.True(FileUpDownLoadOp.Instance.GetLinuxDirectorFiles(Path.Combine(strDir, "back") + "/", strRemote));
             Assert.Equal(new[] { "a.nc", "b.ngc", "d.nc" }, UtilsTests.Names(Path.Combine(strDir, "back")));
+            Directory.CreateDirectory(Path.Combine(strDir, "taken", "a.nc"));
+            Assert.False(FileUpDownLoadOp.Instance.GetLinuxDirectorFiles(Path.Combine(strDir, "taken") + "/", strRemote));
 
             string strSrc = Path.Combine(strDir, "nc", "a.nc");
             Assert.True(FileUpDownLoadOp.Instance.PutFileToLinuxAndLocalBK(strSrc, "bk.nc", strRemote + "/bk.nc"));
@@ -58,6 +61,12 @@ namespace EMUtils.Tests
 
             Assert.False(FileUpDownLoadOp.Instance.GetFileFromLinux(Path.Combine(strDir, "none.nc"), strRemote + "/none.nc"));
             FileUpDownLoadOp.Instance.DisConnectServer();
+
+            string strHostKeyFile = Path.Combine(Application.StartupPath, "SSHHostKey_127.0.0.1.txt");
+            File.WriteAllText(strHostKeyFile, "another key");
+            bool bSent = new SSHFileOp().PutFileToLinux(strSrc, strRemote + "/key.nc");
+            File.Delete(strHostKeyFile);
+            Assert.False(bSent);
         }
 
         [Fact]
@@ -75,6 +84,9 @@ namespace EMUtils.Tests
 
             Assert.True(ftp.GetFileFromLinux(Path.Combine(strDir, "back.nc"), strRemote + "/b.ngc"));
             Assert.Equal("G0 X1\nG1 Y2\n", File.ReadAllText(Path.Combine(strDir, "back.nc")));
+            Assert.False(ftp.PutFileToLinux(Path.Combine(strDir, "none.nc"), strRemote + "/none.nc"));
+            Directory.CreateDirectory(Path.Combine(strRemote, "sub"));
+            Assert.False(ftp.GetLinuxDirectorFiles(strDir + "/", strRemote));
             ftp.DisConnectServer();
         }
 

@@ -115,16 +115,18 @@ namespace EMUtils._02_FileOp
             }
             catch (Exception e)
             {
-                // Conversion errors are only logged; the caller goes on to upload whatever is on
-                // disk.
+                // Conversion errors are logged and passed on, so the caller's catch fails the
+                // upload.
                 EMLogger.LogException("Download file failed:" + e.Message.ToString(), true);
+                throw;
             }
         }
     }
 
     /// <summary>
     /// SFTP backend; every transfer holds the static sendFileLocker so only one transfer uses the
-    /// shared client at a time.
+    /// shared client at a time. The server's host key is kept in SSHHostKey_[server IP].txt at the first
+    /// connection, and a server with another key is refused.
     /// </summary>
     public class SSHFileOp : FileOpBase
     {
@@ -147,6 +149,14 @@ namespace EMUtils._02_FileOp
                 return;
             }
             _SshFile = new SftpClient(strServerIP, strUserName, strPassword);
+            string strHostKeyFile = Application.StartupPath + @"\SSHHostKey_" + strServerIP + ".txt";
+            _SshFile.HostKeyReceived += (sender, e) =>
+            {
+                string strHostKey = Convert.ToBase64String(e.HostKey);
+                if (!File.Exists(strHostKeyFile))
+                    File.WriteAllText(strHostKeyFile, strHostKey);
+                e.CanTrust = File.ReadAllText(strHostKeyFile) == strHostKey;
+            };
             EMLogger.LogDebugInfo("Create SSH File transfer client!");
             return;
         }
@@ -251,6 +261,7 @@ namespace EMUtils._02_FileOp
             }
             lock (sendFileLocker)
             {
+                bool bAllFilesGot = true;
                 try
                 {
                     if (ConnectToServer())
@@ -262,9 +273,9 @@ namespace EMUtils._02_FileOp
                             // LocalFolder is concatenated directly, so it must end with a path
                             // separator.
                             string strLocalFileName = LocalFolder + Path.GetFileName(strNcRemoteFileName);
-                            // Individual file failures are ignored here and the method still
-                            // returns true; the nested lock is re-entrant on the same thread.
-                            this.GetFileFromLinux(strLocalFileName, strNcRemoteFileName);
+                            // Any file that fails makes the method return false; the nested lock
+                            // is re-entrant on the same thread.
+                            bAllFilesGot &= this.GetFileFromLinux(strLocalFileName, strNcRemoteFileName);
                         }
                     }
                     else
@@ -278,7 +289,7 @@ namespace EMUtils._02_FileOp
                     EMLogger.LogException("2==>SSH==>GetLinuxDirectorFiles()==>" + e.Message.ToString(), true);
                     return false;
                 }
-                return true;
+                return bAllFilesGot;
             }
         }
         /// <summary>
@@ -439,7 +450,7 @@ namespace EMUtils._02_FileOp
                             string strExt = item.Extension;
                             // Templates and .txt files are skipped both when copying and when
                             // uploading.
-                            if (strName.Contains("_templet") || strExt == ".txt")
+                            if (strName.Contains("_templet") || strExt.ToLower() == ".txt")
                             {
                                 continue;
                             }
@@ -453,7 +464,7 @@ namespace EMUtils._02_FileOp
                         {
                             base.Dos2Unix(item.FullName);
                         }
-                        TempNcFiles = TempFiles.ToList().FindAll(v => !(v.ToString().Contains("_templet") || v.Extension == ".txt"));
+                        TempNcFiles = TempFiles.ToList().FindAll(v => !(v.ToString().Contains("_templet") || v.Extension.ToLower() == ".txt"));
                         foreach (var item in TempNcFiles)
                         {
                             // The first failed upload stops the batch, so earlier files stay on
