@@ -125,8 +125,8 @@ namespace EMUtils._02_FileOp
 
     /// <summary>
     /// SFTP backend; every transfer holds the static sendFileLocker so only one transfer uses the
-    /// shared client at a time. The server's host key is kept in SSHHostKey_[server IP].txt at the first
-    /// connection, and a server with another key is refused.
+    /// shared client at a time. The server's host key is kept in SSHHostKey_[server IP].txt at
+    /// the first connection, and a server with another key is refused.
     /// </summary>
     public class SSHFileOp : FileOpBase
     {
