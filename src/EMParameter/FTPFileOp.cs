@@ -373,7 +373,7 @@ namespace EMParameter
                 }
                 catch (Exception ex)
                 {
-                    EMLogger.LogException("2==>FTP==>PutSendNcDirectoryFiWlesToLinux()函数调用失败,下发文件失败==>" + sendNcPath + "==>" + ex.Message.ToString());
+                    EMLogger.LogException("2==>FTP==>PutSendNcDirectoryFilesToLinux()函数调用失败,下发文件失败==>" + sendNcPath + "==>" + ex.Message.ToString());
                     return false;
                 }
             }

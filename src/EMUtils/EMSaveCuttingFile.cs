@@ -60,13 +60,13 @@ namespace EMUtils
         {
             if (!Directory.Exists(strDir))
                 return;
-            DateTime dtNow = DateTime.Now.AddDays(-7);
+            DateTime dtSevenDaysAgo = DateTime.Now.AddDays(-7);
             foreach (string strFile in Directory.GetFiles(strDir, "*.nc"))
             {
                 FileInfo fileInformation = new FileInfo(strFile);
 
                 // Judged by last access time, so a file that is read again stays longer.
-                if (fileInformation.LastAccessTime < dtNow)
+                if (fileInformation.LastAccessTime < dtSevenDaysAgo)
                 {
                     try
                     {
@@ -83,14 +83,14 @@ namespace EMUtils
         {
             if (!Directory.Exists(strDir))
                 return;
-            DateTime dtNow = DateTime.Now.AddDays(-7);
+            DateTime dtSevenDaysAgo = DateTime.Now.AddDays(-7);
             foreach (string strFile in Directory.GetFiles(strDir))
             {
                 FileInfo fileInformation = new FileInfo(strFile);
                 string strName = fileInformation.Name;
                 // Only files named TempError* in the Temp folder are removed, judged by last write
                 // time.
-                if (strName.StartsWith("TempError") && fileInformation.LastWriteTime < dtNow)
+                if (strName.StartsWith("TempError") && fileInformation.LastWriteTime < dtSevenDaysAgo)
                 {
                     try
                     {

@@ -6,7 +6,7 @@ namespace EMUtils._02_FileOp.Ext
     public class FileUpDownLoadOp
     {
         public static bool _bUseFtpFileTransfer = false;
-        private static readonly object SingtonLocker = new object();
+        private static readonly object SingletonLocker = new object();
         private static FileOpBase _Inst = null;
         public static FileOpBase Instance
         {
@@ -15,7 +15,7 @@ namespace EMUtils._02_FileOp.Ext
                 // Double-checked lock so concurrent first calls create only one instance.
                 if (_Inst == null)
                 {
-                    lock (SingtonLocker)
+                    lock (SingletonLocker)
                     {
                         if (_Inst == null)
                         {
