@@ -25,13 +25,13 @@ namespace EMUtils
         public static short LimitToInt16(int tempSet)
         {
             Int16 rtn = 0;
-            if (tempSet > 32767)
+            if (tempSet > Int16.MaxValue)
             {
-                rtn = 32767;
+                rtn = Int16.MaxValue;
             }
-            else if (tempSet < -32768)
+            else if (tempSet < Int16.MinValue)
             {
-                rtn = -32768;
+                rtn = Int16.MinValue;
             }
             else
             {
@@ -47,9 +47,9 @@ namespace EMUtils
         public static UInt16 LimitToUInt16(int tempSet)
         {
             UInt16 rtn = 0;
-            if (tempSet > 65535)
+            if (tempSet > UInt16.MaxValue)
             {
-                rtn = 65535;
+                rtn = UInt16.MaxValue;
             }
             else if (tempSet < 0)
             {

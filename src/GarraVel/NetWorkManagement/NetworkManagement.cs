@@ -133,7 +133,6 @@ namespace GarraVel.NetWorkManagement
              */
 
             #region 新的代码
-            string mac = adapter.GetPhysicalAddress().ToString();
             // Per adapter connection key under the network class GUID, addressed by the adapter
             // Id.
             string strNetPath = @"SYSTEM\CurrentControlSet\Control\Network\{4D36E972-E325-11CE-BFC1-08002BE10318}\" + adapter.Id + @"\Connection";
@@ -220,10 +219,9 @@ namespace GarraVel.NetWorkManagement
                 if (this.IsCablePlugged(thisNetwork))
                 {
                     string strIPAddress = this.GetIPAddressFromNetworkInterface(thisNetwork).Trim();
-                    string strFileServerIP = strLocalIP;
                     // The > 0 check keeps an adapter with no address from matching an unparsable
                     // strLocalIP, since both come out as 0.
-                    if (this.IP2ulong(strIPAddress) == this.IP2ulong(strFileServerIP) && this.IP2ulong(strIPAddress) > 0)
+                    if (this.IP2ulong(strIPAddress) == this.IP2ulong(strLocalIP) && this.IP2ulong(strIPAddress) > 0)
                     {
                         blFlag = true;
                         break;
