@@ -46,10 +46,10 @@ namespace EMUtils
                 {
                     EMLogger.LogException("读取下位机安装包版本号失败......", true);
                 }
-                string[] lines1 = File.ReadAllLines(SrcFileName);
-                if (lines1.Count() > 0)
+                string[] localLines = File.ReadAllLines(SrcFileName);
+                if (localLines.Count() > 0)
                 {
-                    localVer = lines1[0];
+                    localVer = localLines[0];
                 }
                 else
                 {
